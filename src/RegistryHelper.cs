@@ -503,10 +503,11 @@ namespace GalsaTor
                 int min = Int32.Parse(dtMatch.Groups[grp++].Value);
                 int sec = Int32.Parse(dtMatch.Groups[grp++].Value);
                 // The fraction group still includes its leading separator. It is parsed as a
-                // number and scaled to milliseconds, and the cast truncates. For example ".005"
-                // gives 0.005 × 1000, read as 5 ms. InvariantCulture keeps '.' as the decimal
-                // point whatever the thread culture is.
-                int ms = (int)(Single.Parse(dtMatch.Groups[grp++].Value, CultureInfo.InvariantCulture) * 1000);
+                // double and scaled to milliseconds, which is exact enough for the cast to give
+                // every three-digit value back. For example ".005" gives 0.005 × 1000, read as
+                // 5 ms. InvariantCulture keeps '.' as the decimal point whatever the thread
+                // culture is.
+                int ms = (int)(Double.Parse(dtMatch.Groups[grp++].Value, CultureInfo.InvariantCulture) * 1000);
 
                 // The DateTime constructor throws on out-of-range parts, such as a month of 13.
                 // The catch below turns that into null.
