@@ -20,7 +20,7 @@ namespace GalsaTor
 		/// <summary>
 		/// Registry location under which sticky Size values are stored.
 		/// </summary>
-		private static string sizeRegKeyPath = Path.Combine(StickyValue.stickyRootRegKeyPath, "sizes");	// Storage for Size values
+		private static string sizeRegKeyPath { get { return Path.Combine(StickyValue.stickyRootRegKeyPath, "sizes"); } }	// Storage for Size values
 
 		#region RegistryKeyPath Property
 
@@ -33,7 +33,7 @@ namespace GalsaTor
 		/// <seealso cref="StickyValue"/>
 		public static new string RegistryKeyPath
 		{
-			// Derived from the root once, at type initialization, like the other sticky kinds.
+			// Derived from the root each time it is read, like the other sticky kinds.
 			// Setting it is rejected.
 			get { return StickySize.sizeRegKeyPath; }
 			set { throw new InvalidOperationException(); }

@@ -40,8 +40,8 @@ namespace GalsaTor
 		#region RegistryKeyPath Property
 
 		/// <summary>
-		/// Root for every sticky subkey. The derived classes copy it into their own static paths
-		/// when each class is first initialized.
+		/// Root for every sticky subkey. The derived classes combine their own static paths from
+		/// it each time they are used.
 		/// </summary>
 		protected static string stickyRootRegKeyPath = @"Software\Example Vendor\Sticky Values";
 
@@ -142,10 +142,10 @@ namespace GalsaTor
 
 		/// <summary>
 		/// Path.Combine is used only to join with a backslash. For example, the default root gives
-		/// "Software\Example Vendor\Sticky Values\booleans". The value is computed once, at type
-		/// initialization.
+		/// "Software\Example Vendor\Sticky Values\booleans". The value is computed from the root
+		/// each time it is read.
 		/// </summary>
-		protected static string boolRegKeyPath = Path.Combine(StickyValue.stickyRootRegKeyPath, "booleans");	// Storage for bool values
+		protected static string boolRegKeyPath { get { return Path.Combine(StickyValue.stickyRootRegKeyPath, "booleans"); } }	// Storage for bool values
 
 		#region RegistryKeyPath Property
 
@@ -232,7 +232,7 @@ namespace GalsaTor
 		/// Bool, int, string and the other kinds use separate subkeys. The same id can therefore
 		/// hold one value of each kind without collision.
 		/// </summary>
-		protected static string intRegKeyPath = Path.Combine(StickyValue.stickyRootRegKeyPath, "integers");	// Storage for int values
+		protected static string intRegKeyPath { get { return Path.Combine(StickyValue.stickyRootRegKeyPath, "integers"); } }	// Storage for int values
 
 		#region RegistryKeyPath Property
 
@@ -316,7 +316,7 @@ namespace GalsaTor
 		/// StickyPath also stores under this subkey. A StickyPath and a StickyString with the same
 		/// id read and write the same value.
 		/// </summary>
-		protected static string stringRegKeyPath = Path.Combine(StickyValue.stickyRootRegKeyPath, "strings");	// Storage for string values
+		protected static string stringRegKeyPath { get { return Path.Combine(StickyValue.stickyRootRegKeyPath, "strings"); } }	// Storage for string values
 
 		#region RegistryKeyPath Property
 
@@ -516,7 +516,7 @@ namespace GalsaTor
 		/// <summary>
 		/// Registry location under which sticky Point values are stored.
 		/// </summary>
-		private static string pointRegKeyPath = Path.Combine(StickyValue.stickyRootRegKeyPath, "points");	// Storage for Point values
+		private static string pointRegKeyPath { get { return Path.Combine(StickyValue.stickyRootRegKeyPath, "points"); } }	// Storage for Point values
 
 		#region RegistryKeyPath Property
 
