@@ -742,7 +742,7 @@ namespace GalsaTor
 				int hour = Int32.Parse(match.Groups[grp++].Value) ;
 				int minute = Int32.Parse(match.Groups[grp++].Value) ;
 				int second = Int32.Parse(match.Groups[grp++].Value) ;
-				when = new DateTime(year, day, month, hour, minute, second) ;
+				when = new DateTime(year, month, day, hour, minute, second) ;
 				return true ;
 			}
 			catch (Exception)
