@@ -243,9 +243,9 @@ namespace GalsaTor
 		/// </remarks>
 		public string GetRelativePath(string filePath)
 		{
-			// A trailing "\" is appended so a sibling folder that shares a prefix, such as
+			// A trailing separator is appended so a sibling folder that shares a prefix, such as
 			// "C:\App2", does not match "C:\App".
-			string relativePath = Path.GetDirectoryName(this.filePath) + "\\" ;
+			string relativePath = Path.GetDirectoryName(this.filePath) + Path.DirectorySeparatorChar ;
 			string fullFilePath = Path.GetFullPath(filePath) ;
 			if (fullFilePath.ToLower().StartsWith(relativePath.ToLower()))
 			{
