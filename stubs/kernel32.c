@@ -285,20 +285,16 @@ int GetPrivateProfileStringW(const wchar16 *section, const wchar16 *key, const w
 				append_utf16("", 1, &text, &len);
 			}
 	}
-	else if (key == NULL)
+	else if (key == NULL && header >= 0)
 	{
-		size_t end = header >= 0 ? section_end(&ini, header) : 0;
-		for (size_t i = (size_t)header + 1; header >= 0 && i < end; i++)
-		{
-			size_t vn;
+		for (size_t i = (size_t)header + 1, end = section_end(&ini, header), vn; i < end; i++)
 			if (key_of(ini.lines[i], &name, &n, &value, &vn))
 			{
 				append_utf16(name, n, &text, &len);
 				append_utf16("", 1, &text, &len);
 			}
-		}
 	}
-	else
+	else if (key != NULL)
 	{
 		long line = header >= 0 ? find_key(&ini, header, k) : -1;
 		if (line >= 0)
