@@ -254,7 +254,7 @@ namespace GalsaTor
 		/// <param name="candidatePath">The initial file or folder path to be checked for acceptability.</param>
 		/// <returns>The candidate path with all invalid path characters substituted with '_'.</returns>
 		/// <remarks>
-		///  The invalid file name characters are substituted, except for the directory separator '\', which is kept.
+		///  The invalid file name characters are substituted, except for the directory separator '\' and a drive letter's ':', which are kept.
 		///  Goggle for GetInvalidFileNameChars for the definitive characters list.
 		/// </remarks>
 		public static string GetValidPath(string candidatePath)
@@ -265,8 +265,10 @@ namespace GalsaTor
 			while (index >= 0)
 			{
 				// '\' is in the invalid file name set but is kept here so folder structure
-				// survives. Every other invalid character, including '/', becomes '_'.
-				if (candidatePath[index] != Path.DirectorySeparatorChar)
+				// survives, as is a drive letter's ':'. Every other invalid character, including
+				// '/', becomes '_'.
+				if (candidatePath[index] != Path.DirectorySeparatorChar &&
+					! (index == 1 && candidatePath[index] == Path.VolumeSeparatorChar))
 					candidateBuilder[index] = substitutePathChar ;
 				index = candidatePath.IndexOfAny(invalidChars, index+1);
 			}
@@ -399,7 +401,7 @@ namespace GalsaTor
 		{
 			// FileInfo reads the attributes from disk when Attributes is first accessed.
 			FileInfo fileInfo = new FileInfo(filePath);
-			return HasAttribute(fileInfo, attributes) ;
+			return fileInfo.Exists && HasAttribute(fileInfo, attributes) ;
 		}
 		//
 		/// <summary>
@@ -418,7 +420,7 @@ namespace GalsaTor
 			{
 				result |= HasAttribute(fileInfo, attribute);
 			}
-			return result ;
+			return fileInfo.Exists && result ;
 		}
 		//
 		//
@@ -570,16 +572,16 @@ namespace GalsaTor
 			string uniqueName = Path.GetFileNameWithoutExtension(fileName).Trim() ;
 			string extension = Path.GetExtension(fileName).Trim() ;
 			// As with folders, the worst-case name "Name (999).ext" is measured against the
-			// 260-character file limit.
+			// 260-character file limit, which a path must stay below.
 			string tryPath = MakeFilePath(folderPath, uniqueName, MaxUniquifier, extension) ;
 			//  If we could not make any variant of the preferred name shorter, just fail.
 			// The test string just has to fit, not be of the exact same length as the one being added; in 
 			// our case, 11 characters if in the middle of a range.
-			if (tryPath.Length > MaxFilePathLen)
+			if (tryPath.Length >= MaxFilePathLen)
 			{
 				// For example, a 30-character name whose worst-case path is 270 characters is cut
-				// to 20.
-				int newLen = uniqueName.Length - (tryPath.Length - MaxFilePathLen) ;
+				// to 19.
+				int newLen = uniqueName.Length - (tryPath.Length - MaxFilePathLen + 1) ;
 				if (newLen < 8)
 				{
 					// Too long for extension and we cannot guess at extra room for a 8-11 character extension...
@@ -634,7 +636,7 @@ namespace GalsaTor
 		protected static bool CreateUniqueFileOK(string path, int libCallDepth)
 		{
 			libCallDepth++ ;
-			if (File.Exists(path))
+			if (File.Exists(path) || Directory.Exists(path))
 			{
 				return false ;
 			}

@@ -851,8 +851,8 @@ namespace GalsaTor
 		//
 		// Value names that use to appear as "firstrun" and "InstallWhen". These upper-cased versions (L or U doesn't matter) should sort after.
 		private static string [] firstRunWhenValueNames = { "First run when", "FirstRunWhen" } ;
-		private static string [] firstRunVersionValueNames = { "First run version", "FirstRunWhen" } ;
-		private static string [] installedWhenValueNames = { "Installed when", "Installed when" } ;
+		private static string [] firstRunVersionValueNames = { "First run version", "FirstRunVersion" } ;
+		private static string [] installedWhenValueNames = { "Installed when", "InstallWhen" } ;
 	}
 
 	

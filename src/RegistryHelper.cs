@@ -2345,10 +2345,12 @@ namespace GalsaTor
             {
                 // CreateSubKey opens the key for writing and creates any missing keys on the path
                 // first, so the value's path never needs to exist beforehand.
-                RegistryKey key = rootKey.CreateSubKey(subKeyPath);
-                // The kind is passed explicitly so that, for example, an int is stored as DWord
-                // and not in a form chosen by the library.
-                key.SetValue(valueName, value, kind);
+                using (RegistryKey key = rootKey.CreateSubKey(subKeyPath))
+                {
+                    // The kind is passed explicitly so that, for example, an int is stored as DWord
+                    // and not in a form chosen by the library.
+                    key.SetValue(valueName, value, kind);
+                }
                 return true;
             }
             catch (SecurityException)
@@ -2383,14 +2385,16 @@ namespace GalsaTor
             {
                 // The key is opened for writing through CreateSubKey, because DeleteValue needs
                 // write access. A side effect is that a missing key path is created.
-                RegistryKey key = rootKey.CreateSubKey(keyPath);
-                // Deleting a value that is not there counts as success, which keeps this call
-                // repeatable.
-                if (key.GetValue(valueName) == null)
+                using (RegistryKey key = rootKey.CreateSubKey(keyPath))
                 {
-                    return true; // nothing to do...
+                    // Deleting a value that is not there counts as success, which keeps this call
+                    // repeatable.
+                    if (key.GetValue(valueName) == null)
+                    {
+                        return true; // nothing to do...
+                    }
+                    key.DeleteValue(valueName);
                 }
-                key.DeleteValue(valueName);
                 return true;
             }
             catch (SecurityException)
@@ -2473,7 +2477,7 @@ namespace GalsaTor
             {
                 foreach (string name in src.GetValueNames())
                 {
-                    object val = src.GetValue(name);
+                    object val = src.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                     // The kind is read for each value and written back with it, so the copy keeps
                     // the stored types, such as DWord and Binary. Values with the same names
                     // already at the destination are overwritten.

@@ -115,13 +115,17 @@ namespace GalsaTor
 			//itself relative to its owner
 
 			//first we calculate the current position relative to the owner as default
-			Point location = form.Location - (Size)owner.Location;
+			//measured from the owner's restore bounds when it is not normal, as stored
+			Point ownerLocation = (owner.WindowState == FormWindowState.Normal)
+									? owner.Location
+									: owner.RestoreBounds.Location;
+			Point location = form.Location - (Size)ownerLocation;
 			StickyPoint spRelative = new StickyPoint(@"relative " + id, location);
 			//Then we read the stored relative position and apply it to the owner position
 			location = spRelative.Value;
-			// The stored offset is added to the owner's current Location. A form with an owner
-			// therefore follows wherever the owner is now.
-			form.Location = location + (Size)owner.Location;
+			// The stored offset is added to the owner's current normal location. A form with an
+			// owner therefore follows wherever the owner is now.
+			form.Location = location + (Size)ownerLocation;
 		}
 
 		private static void SaveSize(Form form)

@@ -204,8 +204,9 @@ namespace GalsaTor
 		{
 			get
 			{
-				// Counts only the top-level files, not files in subfolders.
-				return Directory.GetFiles(tempFolderPath).Length;
+				// Counts only the top-level files, not files in subfolders. A folder that Dispose
+				// removed holds none.
+				return Directory.Exists(tempFolderPath) ? Directory.GetFiles(tempFolderPath).Length : 0;
 			}
 		}
 

@@ -100,6 +100,7 @@ namespace GalsaTor.Tests
 			Assert.False(FileHelper.HasAttributes(file, FileAttributes.ReadOnly));
 			File.SetAttributes(file, FileAttributes.ReadOnly);
 			Assert.True(FileHelper.HasAttributes(file, FileAttributes.ReadOnly));
+			Assert.False(FileHelper.HasAttributes(Path.Combine(folder, "missing.txt"), FileAttributes.ReadOnly));
 		}
 
 		[Fact]
@@ -120,7 +121,8 @@ namespace GalsaTor.Tests
 		public void TempFilesLiveInAFolderThatDisposeRemoves()
 		{
 			string folder;
-			using (var temp = new TempFileHelper("GalsaTor Tests"))
+			var temp = new TempFileHelper("GalsaTor Tests");
+			using (temp)
 			{
 				folder = temp.FolderPath;
 				Assert.Equal(Path.Combine(Path.GetTempPath(), "EVBEDEX"), Path.GetDirectoryName(folder));
@@ -133,6 +135,7 @@ namespace GalsaTor.Tests
 				Assert.Equal(1, temp.FileCount);
 			}
 			Assert.False(Directory.Exists(folder));
+			Assert.Equal(0, temp.FileCount);
 		}
 
 		[Fact]
