@@ -401,7 +401,7 @@ namespace GalsaTor
 		{
 			// FileInfo reads the attributes from disk when Attributes is first accessed.
 			FileInfo fileInfo = new FileInfo(filePath);
-			return fileInfo.Exists && HasAttribute(fileInfo, attributes) ;
+			return HasAttribute(fileInfo, attributes) ;
 		}
 		//
 		/// <summary>
@@ -420,7 +420,7 @@ namespace GalsaTor
 			{
 				result |= HasAttribute(fileInfo, attribute);
 			}
-			return fileInfo.Exists && result ;
+			return result ;
 		}
 		//
 		//
@@ -432,9 +432,9 @@ namespace GalsaTor
 		/// <returns>True only if the file information specifies the specified attribute.</returns>
 		private static bool HasAttribute(FileInfo fileInfo, FileAttributes attribute)
 		{
-			// Every bit in attribute must be set. A combined mask therefore means "all of", and an
-			// empty mask always returns true.
-			return (((fileInfo.Attributes & attribute) == attribute)) ;
+			// A missing file has no attributes. Every bit in attribute must be set. A combined mask
+			// therefore means "all of", and an empty mask returns true for any existing file.
+			return fileInfo.Exists && (((fileInfo.Attributes & attribute) == attribute)) ;
 		}
 		//
 		/// <summary>
