@@ -70,8 +70,7 @@ namespace GalsaTor
 			// Nothing is created on disk here.
 			string executingPath = Assembly.GetExecutingAssembly().Location ;
 			string folderName = Path.GetFileName(Path.GetDirectoryName(executingPath)) ;
-			string fullFolderPath = Path.Combine(basePath, Path.Combine(company, folderName)) ;
-			return fullFolderPath ;
+			return Path.Combine(basePath, Path.Combine(company, folderName)) ;
 		}
 		//
 		/// <summary>

@@ -1667,8 +1667,7 @@ namespace GalsaTor
                 }
                 // This returns the names the key reports. A key that has only its default value
                 // set may report an empty name for it.
-                names = key.GetValueNames();
-                return names;
+                return key.GetValueNames();
             }
             catch (SecurityException)
             {
@@ -2210,12 +2209,7 @@ namespace GalsaTor
             try
             {
                 // Opened read-only, so keys returned from here cannot be used for writing.
-                RegistryKey key = rootKey.OpenSubKey(keyPath);
-                if (key == null)
-                {
-                    return null;
-                }
-                return key;
+                return rootKey.OpenSubKey(keyPath);
             }
             catch (SecurityException)
             {
@@ -2254,8 +2248,7 @@ namespace GalsaTor
             {
                 // RegistryKey.GetValue returns null for a missing value and expands environment
                 // variables in REG_EXPAND_SZ values.
-                object value = subKey.GetValue(valueName);
-                return value;
+                return subKey.GetValue(valueName);
             }
             catch (SecurityException)
             {

@@ -135,8 +135,7 @@ namespace GalsaTor
 			// only in invalid characters still get distinct paths.
 			fileName = GetValidFileName(fileName);
 			// Only a path is returned. This call alone is not shown to create the file.
-			string filePath = CreateUniqueFilePath(tempFolderPath, fileName, 1);
-			return filePath;
+			return CreateUniqueFilePath(tempFolderPath, fileName, 1);
 		}
 
 		

@@ -33,8 +33,7 @@ namespace GalsaTor
 	    /// </summary>
 	    public XmlHelper(string xml)
 	    {
-		    TextReader textReader = (TextReader)new StringReader(xml);
-		    this.reader = XmlReader.Create(textReader);
+		    this.reader = XmlReader.Create(new StringReader(xml));
 	    }
 
         /// <summary>
