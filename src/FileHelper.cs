@@ -492,10 +492,10 @@ namespace GalsaTor
 				preferredPath = preferredPath.Substring(0, MaxFolderPathLen) ;
 			}
 			string parentPath = Path.GetDirectoryName(preferredPath).Trim() ;
-			string uniquePath = Path.GetFileName(preferredPath) ;
+			string uniqueName = Path.GetFileName(preferredPath) ;
 			// The test uses the largest uniquifier, " (999)", as the worst case. If that fits,
 			// every variant fits.
-			string tryPath = MakeFolderPath(parentPath, uniquePath, MaxUniquifier) ;
+			string tryPath = MakeFolderPath(parentPath, uniqueName, MaxUniquifier) ;
 			//  If we could not make any variant of the preferred name shorter, just fail.
 			// The test string just has to fit, not be of the exact same length as the one being added; in 
 			// our case, 11 characters if in the middle of a range.
@@ -503,7 +503,7 @@ namespace GalsaTor
 			{
 				// This is the base length needed for the worst case to fit. For example, a
 				// 20-character name with a 255-character try path gives 20 - 8 = 12.
-				int newLen = uniquePath.Length - (tryPath.Length - MaxFolderPathLen) ;
+				int newLen = uniqueName.Length - (tryPath.Length - MaxFolderPathLen) ;
 				// Fewer than 10 characters of name would leave too little to tell folders apart,
 				// so the call fails.
 				if (newLen < 10)
@@ -515,18 +515,18 @@ namespace GalsaTor
 				}
 				//  The rest of the method will try up to 999 variations, quitting at the first one that passes the length test.
 				//  The length guess will be improved so that tryPath.Length changes from above-MaxLen to below now.
-				uniquePath = uniquePath.Substring(0, newLen).Trim() ;
+				uniqueName = uniqueName.Substring(0, newLen).Trim() ;
 			}
 			// Uniquifier 0 tries the plain name first, then "Name (1)" through "Name (999)".
 			for (int uniquifier = 0; uniquifier <= MaxUniquifier; ++uniquifier)
 			{
-				string tryFileName = MakeFolderPath(parentPath, uniquePath, uniquifier) ;
+				string tryFolderPath = MakeFolderPath(parentPath, uniqueName, uniquifier) ;
 				// The check also creates the folder. The returned path therefore already exists,
 				// and no other caller can claim it.
-				if (CreateUniqueFolderOK(tryFileName, libCallDepth))
-					return tryFileName ;
+				if (CreateUniqueFolderOK(tryFolderPath, libCallDepth))
+					return tryFolderPath ;
 			}
-			message = string.Format("Failed to create unique name for folder \"{0}\" please report this error.", MakeFolderPath(parentPath, uniquePath, 0)) ;
+			message = string.Format("Failed to create unique name for folder \"{0}\" please report this error.", MakeFolderPath(parentPath, uniqueName, 0)) ;
 			// All 1000 names were taken.
 			throw new Exception(message) ;
 		}

@@ -274,15 +274,15 @@ namespace GalsaTor
 
 			//If we got here, then the window isn't visible on any screen.
 			//Use the primary screen to center the window
-			Rectangle mostVisibleScreen = Screen.PrimaryScreen.WorkingArea;
+			Rectangle primaryWorkingArea = Screen.PrimaryScreen.WorkingArea;
 			// For a 1920x1040 work area at (0,0) and an 800x600 window: left = (1920-800)/2 = 560
 			// and top = (1040-600)/2 = 220.
-			int left = mostVisibleScreen.X + (mostVisibleScreen.Width - window.Width) / 2;
-			int top = mostVisibleScreen.Y + (mostVisibleScreen.Height - window.Height) / 2;
+			int left = primaryWorkingArea.X + (primaryWorkingArea.Width - window.Width) / 2;
+			int top = primaryWorkingArea.Y + (primaryWorkingArea.Height - window.Height) / 2;
 			// Only the top is clamped, so the title bar stays reachable. For example, a 1200-high
 			// window on a 1040-high work area at Y=0 gives top -80, which is clamped to 0. The
 			// left edge is not clamped.
-			top = Math.Max(mostVisibleScreen.Y, top);		// Ensure top hasn't overflowed due to window height and put it off the edge of the monitor
+			top = Math.Max(primaryWorkingArea.Y, top);		// Ensure top hasn't overflowed due to window height and put it off the edge of the monitor
 
 			window.Location = new Point(left, top);
 		
