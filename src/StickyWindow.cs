@@ -70,9 +70,7 @@ namespace GalsaTor
 			string id = MakeID(form);
 
 			//What location we save depends on whether we are maximized or not
-			Point point = (form.WindowState == FormWindowState.Normal)
-							  ? form.Location
-							  : form.RestoreBounds.Location;
+			Point point = NormalLocation(form);
 			
 			StickyPoint sp = new StickyPoint(id, point);
 			sp.Value = point;
@@ -82,9 +80,7 @@ namespace GalsaTor
 			Form owner = form.Owner;
 			if (owner != null)
 			{
-				var ownerLocation = (owner.WindowState == FormWindowState.Normal)
-										? owner.Location
-										: owner.RestoreBounds.Location;
+				var ownerLocation = NormalLocation(owner);
 
 				// The offset from the owner is stored as well. For example, a form at (300,200)
 				// with its owner at (100,50) stores (200,150).
@@ -116,9 +112,7 @@ namespace GalsaTor
 
 			//first we calculate the current position relative to the owner as default
 			//measured from the owner's restore bounds when it is not normal, as stored
-			Point ownerLocation = (owner.WindowState == FormWindowState.Normal)
-									? owner.Location
-									: owner.RestoreBounds.Location;
+			Point ownerLocation = NormalLocation(owner);
 			Point location = form.Location - (Size)ownerLocation;
 			StickyPoint spRelative = new StickyPoint(@"relative " + id, location);
 			//Then we read the stored relative position and apply it to the owner position
@@ -126,6 +120,13 @@ namespace GalsaTor
 			// The stored offset is added to the owner's current normal location. A form with an
 			// owner therefore follows wherever the owner is now.
 			form.Location = location + (Size)ownerLocation;
+		}
+
+		private static Point NormalLocation(Form form)
+		{
+			return (form.WindowState == FormWindowState.Normal)
+					  ? form.Location
+					  : form.RestoreBounds.Location;
 		}
 
 		private static void SaveSize(Form form)
